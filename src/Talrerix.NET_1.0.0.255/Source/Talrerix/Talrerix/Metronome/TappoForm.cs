@@ -68,6 +68,7 @@ namespace Tappo
 		public TappoForm()
 		{
 			InitializeComponent();
+			SetMaxTapCount(DefaultMaxTapCount);
 		}
 
 		/// <summary> 
@@ -178,6 +179,7 @@ namespace Tappo
 			this.Controls.Add(this.lbBpm);
 			this.Text = "Tappo Metronome";
 			this.Click += new System.EventHandler(this.TappoForm_Click);
+			this.DoubleClick += new System.EventHandler(this.TappoForm_Click);
 			this.Load += new System.EventHandler(this.TappoForm_Load);
 			this.Paint += new System.Windows.Forms.PaintEventHandler(this.TappoForm_Paint);
 		}
